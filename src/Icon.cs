@@ -40,6 +40,7 @@ public class Icon : MonoBehaviour {
 
     public void RandomWalk()
     {
+        StartCoroutine(rWalk());
     }
 
     IEnumerator rWalk()

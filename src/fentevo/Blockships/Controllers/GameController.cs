@@ -656,7 +656,7 @@ namespace fentevo.Blockships.Controllers
         bool oneWin;
 
         /// <summary>
-        /// The crusher is polled every 0.5 s until it is back to Normal, before players and blocks
+        /// The crusher is polled every 0.5 s until it is back to Waiting, before players and blocks
         /// are placed again.
         /// </summary>
         IEnumerator ResetupGame()
@@ -664,7 +664,7 @@ namespace fentevo.Blockships.Controllers
             if (LevelCrusher.Instance.enabled)
             {
                 LevelCrusher.Instance.Uncrush();
-                while (LevelCrusher.Instance.CrushingState != LevelCrusher.CrushState.Normal)
+                while (LevelCrusher.Instance.CrushingState != LevelCrusher.CrushState.Waiting)
                 {
                     yield return new WaitForSeconds(0.5f);
                 }

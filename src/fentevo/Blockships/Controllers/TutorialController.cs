@@ -1,6 +1,5 @@
 namespace fentevo.Blockships.Controllers
 {
-    using fentevo.Blockships.Core;
     using fentevo.Blockships.Entities;
     using Rewired;
     using System;

@@ -68,6 +68,18 @@ namespace fentevo.Blockships.Entities
             UsedPower.transform.localScale = new Vector3(UsedPower.transform.transform.localScale.x, usedRatio, UsedPower.transform.transform.localScale.z);
         }
 
+        public void FlashPowerIcon(bool on)
+        {
+            GameObject icon = transform.Find("Icon").gameObject;
+            // Hiding first stops a walk already running, so a repeated call starts afresh.
+            icon.SetActive(false);
+            icon.SetActive(on);
+            if (on)
+            {
+                icon.GetComponent<Icon>().RandomWalk();
+            }
+        }
+
         public override void OnSpawn()
         {
             base.OnSpawn();

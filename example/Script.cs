@@ -1,0 +1,153 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using fentevo.Blockships.Controllers;
+using fentevo.Blockships.Entities;
+using Rewired;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Runs input scripts, one command a line, '#' starts a comment:
+/// frames N · press P ACTION · release P ACTION · tap P ACTION · axis P ACTION VALUE ·
+/// send OBJECT METHOD [ARG] · look. P is a player 0-3; ACTION an action name or id.
+/// </summary>
+public static class Script
+{
+    public static void Run(TextReader input)
+    {
+        string line;
+        while ((line = input.ReadLine()) != null)
+        {
+            Execute(line);
+            Console.Out.Flush();
+        }
+    }
+
+    public static void Execute(string line)
+    {
+        string[] words = line.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0)
+        {
+            return;
+        }
+        switch (words[0])
+        {
+            case "frames":
+                Host.Frames(int.Parse(words[1]));
+                break;
+            case "press":
+            case "release":
+                Pad(words[1]).SetButton(Action(words[2]), words[0] == "press");
+                break;
+            case "tap":
+                Pad(words[1]).SetButton(Action(words[2]), true);
+                Host.Frame();
+                Pad(words[1]).SetButton(Action(words[2]), false);
+                Host.Frame();
+                break;
+            case "axis":
+                Pad(words[1]).SetAxis(Action(words[2]), Number(words[3]));
+                break;
+            case "send":
+                Send(words[1], words[2], words.Length > 3 ? words[3] : null);
+                break;
+            case "look":
+                Console.Write(Look());
+                break;
+            default:
+                Console.WriteLine("unknown command: " + line);
+                break;
+        }
+    }
+
+    static Player Pad(string player)
+    {
+        return ReInput.players.GetPlayer(int.Parse(player));
+    }
+
+    static int Action(string action)
+    {
+        return int.TryParse(action, out int id) ? id : ReInput.mapping.GetAction(action).id;
+    }
+
+    static float Number(string text)
+    {
+        return float.Parse(text, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>
+    /// What a UI button or slider wired in the scene does: a message to the active object.
+    /// </summary>
+    static void Send(string objectName, string method, string argument)
+    {
+        GameObject target = GameObject.Find(objectName);
+        if (target == null)
+        {
+            Console.WriteLine("no active object " + objectName);
+            return;
+        }
+        float number;
+        bool isNumber = float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out number);
+        target.SendMessage(method, argument == null ? null : isNumber ? (object)number : argument);
+    }
+
+    /// <summary>
+    /// What a player would see and hear now.
+    /// </summary>
+    public static string Look()
+    {
+        var s = new StringBuilder();
+        GameController game = GameController.Instance;
+        s.AppendLine("frame " + Time.frameCount + ", time " + Time.time.ToString("F2") + ", state " + game.GameState);
+        foreach (Text text in Object.FindObjectsOfType<Text>().Where(t => t.isActiveAndEnabled && t.text != "" && t.color.a > 0))
+        {
+            s.AppendLine("text " + Path(text.transform) + ": " + text.text);
+        }
+        var level = LevelCrusher.Instance;
+        s.AppendLine("level " + level.Level.sizeDelta + ", crusher " + level.CrushingState + " " + level.CurrentWait);
+        Camera main = game.MainCamera;
+        s.AppendLine("camera " + main.transform.position + ", size " + main.orthographicSize.ToString("F2"));
+        foreach (Core core in Object.FindObjectsOfType<Core>().Where(c => c.transform.parent == null))
+        {
+            s.AppendLine(string.Format("ship P{0} at {1}: {2}; thrust {3:F1}, speed {4:F2}/{5:F1}, power {6:F1}/{7:F1}{8}",
+                core.PlayerId + 1, core.transform.position,
+                string.Join(" ", core.GetComponentsInChildren<Block>().Select(b => b.GetType().Name)),
+                core.Thrust, core.speed, core.MaxSpeed, core.PowerDemand, core.TotalPower,
+                core.isClone ? ", clone" : ""));
+        }
+        s.AppendLine("free blocks " + string.Join(" ", game.BlocksInPlay.Where(b => b && b.GetComponent<Block>().CorePlayer < 0)
+            .GroupBy(b => b.name).Select(g => g.Key + " x" + g.Count())));
+        for (int i = 0; i < 4; i++)
+        {
+            var data = game.PlayerData[i];
+            s.AppendLine(string.Format("player {0}: {1}, wins {2}, core kills {3}, suicides {4}, blocks destroyed {5}",
+                i + 1, game.ActivePlayers[i] ? "in" : "out", data.RoundWins, data.CoreKills, data.Suicides, data.BlocksDestroyed.Count));
+        }
+        foreach (AudioSource source in Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying))
+        {
+            s.AppendLine("sound " + Path(source.transform) + ": " + string.Join(", ", source.Sounding.Select(c => c.name))
+                + " at " + source.volume.ToString("F2"));
+        }
+        s.AppendLine("mixer " + string.Join(", ", game.MainMixer.floats.Select(f => f.Key + " " + f.Value.ToString("F1"))));
+        foreach (Joystick pad in ReInput.controllers.Joysticks.Where(j => j.leftMotor > 0 || j.rightMotor > 0))
+        {
+            s.AppendLine("rumble " + pad.name + ": " + pad.leftMotor.ToString("F2") + " " + pad.rightMotor.ToString("F2"));
+        }
+        GameObject selected = EventSystem.current.currentSelectedGameObject;
+        if (selected)
+        {
+            s.AppendLine("selected " + Path(selected.transform));
+        }
+        return s.ToString();
+    }
+
+    static string Path(Transform t)
+    {
+        return t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+    }
+}

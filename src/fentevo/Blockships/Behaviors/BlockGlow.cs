@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace fentevo.Blockships.Behaviors
+{
+    public class BlockGlow : MonoBehaviour
+    {
+        public void SetColor(Color color)
+        {
+            GetComponent<SpriteRenderer>().color = color;
+        }
+    }
+}
