@@ -130,6 +130,7 @@ public static class Scene
         options.MasterMixer = mixer;
         options.MinSFX = -80;
         options.MinMusic = -80;
+        options.MaxMusic = 20;
         MenuButton("SFX Slider", options.transform);
         MenuButton("Credits", game.MainMenu.transform).AddComponent<Credits>();
 

@@ -143,6 +143,14 @@ public static class Script
         {
             s.AppendLine("selected " + Path(selected.transform));
         }
+        foreach (SelectedHighlight button in Object.FindObjectsOfType<SelectedHighlight>().Where(b => b.highlight.enabled))
+        {
+            s.AppendLine("highlight " + Path(button.transform));
+        }
+        foreach (Canvas canvas in Object.FindObjectsOfType<Canvas>().Where(c => c.enabled))
+        {
+            s.AppendLine("canvas " + Path(canvas.transform));
+        }
         return s.ToString();
     }
 

@@ -90,11 +90,11 @@ namespace fentevo.Blockships.Controllers
         public void StartDinner()
         {
             Debug.Log("Start Trailer");
-            Singleton<GameController>.Instance.GameState = GameState.Trailer;
             if(Singleton<GameController>.Instance.GameState == GameState.StartMenu)
             {
                 Singleton<GameController>.Instance.MainMenu.SetActive(false);
             }
+            Singleton<GameController>.Instance.GameState = GameState.Trailer;
             transform.parent.gameObject.GetComponent<Canvas>().enabled = true;
             // Stop before Play rewinds the movie, so each showing starts from the beginning.
             Trailer.Stop();
