@@ -61,7 +61,7 @@ public static class Scene
         bullet.GetComponent<BoxCollider2D>().isTrigger = true;
         bullet.GetComponent<Rigidbody2D>().mass = 0.2f;
         bullet.GetComponent<ParticleSystem>().startLifetime = 0.1f;
-        GameObject sparks = Prefab("Bullet Sparks", typeof(ParticleSystem), typeof(Particles));
+        GameObject sparks = Prefab("Bullet Sparks", typeof(ParticleSystem), typeof(Renderer), typeof(Particles));
         GameObject spawner = Prefab("Spawner", typeof(Spawner), typeof(SpriteRenderer));
         GameObject lightning = Prefab("Lightning", typeof(BlockSparks), typeof(LightningBoltScript));
         var bolt = lightning.GetComponent<BlockSparks>();

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using DigitalRuby.LightningBolt;
 using fentevo.Blockships.Controllers;
 using fentevo.Blockships.Entities;
 using Rewired;
@@ -110,6 +111,15 @@ public static class Script
         }
         var level = LevelCrusher.Instance;
         s.AppendLine("level " + level.Level.sizeDelta + ", crusher " + level.CrushingState + " " + level.CurrentWait);
+        foreach (Transform terrain in level.transform.Cast<Transform>().Where(t => t.name == "Terrain"))
+        {
+            s.AppendLine("terrain: " + string.Join(", ", terrain.Cast<Transform>().Select(t => t.name + " at " + t.position)));
+        }
+        foreach (BlockSparks bolt in Object.FindObjectsOfType<BlockSparks>())
+        {
+            s.AppendLine("lightning " + Path(bolt.transform) + (bolt.GetComponent<LightningBoltScript>().ManualMode ? ": manual, " : ": automatic, ")
+                + bolt.startPoint.transform.localPosition + " to " + bolt.endPoint.transform.localPosition);
+        }
         Camera main = game.MainCamera;
         s.AppendLine("camera " + main.transform.position + ", size " + main.orthographicSize.ToString("F2"));
         foreach (Core core in Object.FindObjectsOfType<Core>().Where(c => c.transform.parent == null))
