@@ -61,7 +61,7 @@ public static class Scene
         bullet.GetComponent<BoxCollider2D>().isTrigger = true;
         bullet.GetComponent<Rigidbody2D>().mass = 0.2f;
         bullet.GetComponent<ParticleSystem>().startLifetime = 0.1f;
-        GameObject sparks = Prefab("Bullet Sparks", typeof(ParticleSystem), typeof(Particles));
+        GameObject sparks = Prefab("Bullet Sparks", typeof(ParticleSystem), typeof(Renderer), typeof(Particles));
         GameObject spawner = Prefab("Spawner", typeof(Spawner), typeof(SpriteRenderer));
         GameObject lightning = Prefab("Lightning", typeof(BlockSparks), typeof(LightningBoltScript));
         var bolt = lightning.GetComponent<BlockSparks>();
@@ -115,7 +115,7 @@ public static class Scene
         }
         game.RoundWinCondition = 2;
         game.BlockSpawnRate = 3;
-        game.BlockSpawnMax = 12;
+        game.BlockSpawnMax = 22;
         game.Blocks = new[] { plain.gameObject, gun.gameObject, power.gameObject, engine.gameObject };
         game.TrainingBlocks = new[] { 1, 1, 1, 0 };
         game.NumberOfBlocks = new[] { 3, 2, 2, 2 };
@@ -211,7 +211,6 @@ public static class Scene
         {
             var edge = (RectTransform)Make(side + " Edge", level.transform, true, typeof(RectTransform), typeof(Animator)).transform;
             edge.anchorMin = edge.anchorMax = anchor;
-            edge.localPosition = Vector3.zero;
             var wall = Make(side + " Wall", null, true, typeof(FollowCrush), typeof(Rigidbody2D), typeof(BoxCollider2D));
             wall.GetComponent<FollowCrush>().ToFollow = edge;
             wall.GetComponent<Rigidbody2D>().isKinematic = true;

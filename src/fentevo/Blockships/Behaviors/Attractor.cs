@@ -1,3 +1,4 @@
+using System.Linq;
 using fentevo.Blockships.Controllers;
 using fentevo.Blockships.Entities;
 using UnityEngine;
@@ -22,9 +23,18 @@ namespace fentevo.Blockships.Behaviors
             // block let go of while touching the ship stays free until it touches anew.
             if (ship && ship.On && other && block.CorePlayer < 0 && other.freedFrame < Time.frameCount - 1)
             {
-                Vector3 side = transform.InverseTransformPoint(block.transform.position);
-                side = Mathf.Abs(side.x) > Mathf.Abs(side.y) ? new Vector3(side.x > 0 ? 1 : -1, 0, 0) : new Vector3(0, side.y > 0 ? 1 : -1, 0);
-                Attach(block, side * BlockWidth);
+                Vector3 local = transform.InverseTransformPoint(block.transform.position);
+                Vector3 x = new Vector3(local.x > 0 ? 1 : -1, 0, 0), y = new Vector3(0, local.y > 0 ? 1 : -1, 0);
+                // The side facing the block, else the other one it touches; one that a block of the
+                // ship already holds is not taken.
+                foreach (Vector3 side in Mathf.Abs(local.x) > Mathf.Abs(local.y) ? new[] { x, y } : new[] { y, x })
+                {
+                    if (!ship.GetComponentsInChildren<Block>().Any(b => (b.transform.position - transform.TransformPoint(side * BlockWidth)).magnitude < BlockWidth / 2))
+                    {
+                        Attach(block, side * BlockWidth);
+                        return;
+                    }
+                }
             }
         }
 

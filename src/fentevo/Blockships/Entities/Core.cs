@@ -434,7 +434,7 @@ namespace fentevo.Blockships.Entities
 
         public void Move(float speed)
         {
-            MovingAudioSource.volume = ((speed / MaxSpeed) * 100);
+            MovingAudioSource.volume = speed / MaxSpeed;
             MovingAudioSource.loop = true;
             MovingAudioSource.playOnAwake = true;
         }
