@@ -211,7 +211,6 @@ public static class Scene
         {
             var edge = (RectTransform)Make(side + " Edge", level.transform, true, typeof(RectTransform), typeof(Animator)).transform;
             edge.anchorMin = edge.anchorMax = anchor;
-            edge.localPosition = Vector3.zero;
             var wall = Make(side + " Wall", null, true, typeof(FollowCrush), typeof(Rigidbody2D), typeof(BoxCollider2D));
             wall.GetComponent<FollowCrush>().ToFollow = edge;
             wall.GetComponent<Rigidbody2D>().isKinematic = true;

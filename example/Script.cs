@@ -120,6 +120,9 @@ public static class Script
                 core.Thrust, core.speed, core.MaxSpeed, core.PowerDemand, core.TotalPower,
                 core.isClone ? ", clone" : ""));
         }
+        var hud = Object.FindObjectOfType<GameHUD>();
+        s.AppendLine("hud markers shown " + string.Join(" ", hud.ScoreRows.Select(r => r.GetComponentsInChildren<SpriteRenderer>().Count(m => m.enabled)))
+            + (hud.Point.gameObject.activeSelf ? ", point at " + hud.Point.transform.position : ""));
         s.AppendLine("free blocks " + string.Join(" ", game.BlocksInPlay.Where(b => b && b.GetComponent<Block>().CorePlayer < 0)
             .GroupBy(b => b.name).Select(g => g.Key + " x" + g.Count())));
         for (int i = 0; i < 4; i++)

@@ -142,7 +142,7 @@ public class LevelCrusher : MonoBehaviour {
         {
             SetAnimState(1);
             timeC += Time.deltaTime;
-            float current = currentWait == Crushes.Length ? 0 : Crushes[currentWait];
+            float current = currentWait == 0 ? 1 : Crushes[currentWait - 1];
 
             // Reopening also takes TimeToCrush seconds.
             UncrushMe(Mathf.Lerp(current, 1, timeC / TimeToCrush));
