@@ -37,10 +37,6 @@ namespace UnityEngine
         public float startLifetime = 1;
     }
 
-    public class Sprite : Object
-    {
-    }
-
     public class AnimationClip : Object
     {
     }

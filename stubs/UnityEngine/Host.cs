@@ -34,7 +34,7 @@ namespace UnityEngine
             internal float rate;
         }
 
-        public static bool Loading { get; private set; } = true;
+        internal static bool Loading { get; private set; } = true;
 
         /// <summary>
         /// Destroys the whole scene and every asset, and starts a new scene at frame 0.

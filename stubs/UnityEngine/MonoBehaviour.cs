@@ -87,11 +87,6 @@ namespace UnityEngine
             Host.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
         }
 
-        public void CancelInvoke()
-        {
-            Host.invokes.RemoveAll(i => i.owner == this);
-        }
-
         public static void print(object message)
         {
             Debug.Log(message);

@@ -116,10 +116,8 @@ namespace UnityEngine
     public class Collision2D
     {
         public Collider2D collider;
-        public Collider2D otherCollider;
 
         public GameObject gameObject { get { return collider.gameObject; } }
-        public Rigidbody2D rigidbody { get { return collider.attachedRigidbody; } }
     }
 
     public static class Physics2D
@@ -175,8 +173,8 @@ namespace UnityEngine
                 }
                 else
                 {
-                    Enter(a, "OnCollisionEnter2D", new Collision2D { collider = b, otherCollider = a });
-                    Enter(b, "OnCollisionEnter2D", new Collision2D { collider = a, otherCollider = b });
+                    Enter(a, "OnCollisionEnter2D", new Collision2D { collider = b });
+                    Enter(b, "OnCollisionEnter2D", new Collision2D { collider = a });
                 }
             }
         }

@@ -51,11 +51,6 @@ namespace UnityEngine
             set { localRotation_ = parent_ == null ? value : Quaternion.Inverse(parent_.rotation) * value; }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-        }
-
         public Vector3 TransformPoint(Vector3 local)
         {
             return position + rotation * Vector3.Scale(lossyScale, local);

@@ -135,18 +135,6 @@ namespace UnityEngine
 
         public static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
 
-        /// <summary>
-        /// The angle about z, in degrees from 0 to 360: all the 2D game turns by.
-        /// </summary>
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                float zAngle = (float)(System.Math.Atan2(2 * (w * z + x * y), 1 - 2 * (y * y + z * z)) * 180 / System.Math.PI);
-                return new Vector3(0, 0, zAngle < 0 ? zAngle + 360 : zAngle);
-            }
-        }
-
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
             return new Quaternion(
@@ -203,7 +191,6 @@ namespace UnityEngine
             extents = size * 0.5f;
         }
 
-        public Vector3 size { get { return extents * 2; } set { extents = value * 0.5f; } }
         public Vector3 min { get { return center - extents; } }
         public Vector3 max { get { return center + extents; } }
 
@@ -288,11 +275,6 @@ namespace UnityEngine
         public static void Log(object message)
         {
             Console.WriteLine(message);
-        }
-
-        public static void LogWarning(object message)
-        {
-            Console.WriteLine("WARNING: " + message);
         }
 
         public static void LogError(object message)
