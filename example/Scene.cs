@@ -261,6 +261,7 @@ public static class Scene
         core.MovingAudioSource = Make("MovingAudio", core.transform, true, typeof(AudioSource)).GetComponent<AudioSource>();
         core.MovingAudioSource.clip = core.Moving;
         core.MovingAudioSource.loop = true;
+        core.MovingAudioSource.volume = 0;
         core.PowerAudioSource = Make("PowerAudio", core.transform, true, typeof(AudioSource)).GetComponent<AudioSource>();
         core.PowerAudioSource.playOnAwake = false;
         core.PowerUpAudio = Clip("Power Up", 0.5f);

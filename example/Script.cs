@@ -128,13 +128,16 @@ public static class Script
                 core.PlayerId + 1, core.transform.position,
                 string.Join(" ", core.GetComponentsInChildren<Block>().Select(b => b.GetType().Name)),
                 core.Thrust, core.speed, core.MaxSpeed, core.PowerDemand, core.TotalPower,
-                core.isClone ? ", clone" : ""));
+                (core.isClone ? ", clone" : "") + (core.GetComponent<Renderer>().enabled ? "" : ", hidden")));
         }
         var hud = Object.FindObjectOfType<GameHUD>();
         s.AppendLine("hud markers shown " + string.Join(" ", hud.ScoreRows.Select(r => r.GetComponentsInChildren<SpriteRenderer>().Count(m => m.enabled)))
             + (hud.Point.gameObject.activeSelf ? ", point at " + hud.Point.transform.position : ""));
         s.AppendLine("free blocks " + string.Join(" ", game.BlocksInPlay.Where(b => b && b.GetComponent<Block>().CorePlayer < 0)
             .GroupBy(b => b.name).Select(g => g.Key + " x" + g.Count())));
+        s.AppendLine("also seen " + string.Join(" ", Object.FindObjectsOfType<SpriteRenderer>()
+            .Where(r => r.enabled && r.transform.parent == null && !r.GetComponent<Core>() && !game.BlocksInPlay.Contains(r.gameObject))
+            .GroupBy(r => r.name).Select(g => g.Key + " x" + g.Count())));
         for (int i = 0; i < 4; i++)
         {
             var data = game.PlayerData[i];
