@@ -4,171 +4,226 @@ using fentevo.Blockships.Controllers;
 using fentevo.Blockships.Entities;
 using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 public class LobbyTests : Play
 {
-    static Core P1
+    static PlayerSelect Lobby
     {
-        get { return Game.GetPlayer(0); }
+        get { return Game.PlayerSelectScreen.GetComponent<PlayerSelect>(); }
     }
 
     static bool Shown(int player, int button)
     {
-        return Game.PlayerSelectScreen.transform.Find("P" + player + "/Button " + button).gameObject.activeSelf;
+        return Lobby.Players[player].transform.Find("Button " + button).gameObject.activeSelf;
     }
 
-    static int Seen(string name)
+    bool Logged(string line)
     {
-        return Object.FindObjectsOfType<SpriteRenderer>().Count(r => r.name == name && r.enabled);
+        return Log.Split('\n').Contains(line);
     }
 
     /// <summary>
-    /// The newest free block of that prefab, brought to touch P1's core on one side.
+    /// Opens the lobby and joins the players; their cores take input 2 s later.
     /// </summary>
-    static Block Bring(string prefab, float x, float y)
-    {
-        Block block = Game.BlocksInPlay.Select(b => b.GetComponent<Block>()).Last(b => b.name == prefab && b.CorePlayer < 0);
-        block.transform.position = P1.transform.position + new Vector3(x, y, 0);
-        Run("frames 2");
-        return block;
-    }
-
     static void Join(params int[] players)
     {
+        Run("send GameController PlayerSelect", "frames 2");
         foreach (int p in players)
         {
             Run("tap " + p + " START");
         }
-    }
-
-    [Fact]
-    public void TheLobbyOpensWithTheGreyCrossFourJoinButtonsAndThePadsLogged()
-    {
-        Run("send GameController PlayerSelect", "frames 1");
-
-        Assert.Equal(GameState.PlayerSelect, Game.GameState);
-        Assert.Equal(20, Seen("Grey Block"));
-        Assert.All(Enumerable.Range(1, 4), p => Assert.True(Shown(p, 1) && !Shown(p, 2) && !Shown(p, 3)));
-        Assert.Contains("Rewired found 4 joysticks attached.", Log);
-        Assert.Contains("Action \"FIRE\" is bound to \"Button A", Log);
-    }
-
-    [Fact]
-    public void StartJoinsAPlayerWhoseCoreShowsAfterTwoSecondsBesideTheLeftStickPrompt()
-    {
-        Run("send GameController PlayerSelect", "frames 1");
-        Join(1);
-
-        Assert.Equal(new Vector3(5, 2.5f, 0), Game.GetPlayer(1).transform.position);
-        Assert.False(Game.GetPlayer(1).GetComponent<Renderer>().enabled);
-        Assert.Equal(new Vector3(7, 2.5f, 0), GameObject.Find("Left Stick(Clone)").transform.position);
-        Assert.False(Shown(2, 1));
-        Assert.True(Shown(1, 1));
-
         Run("frames 100");
-
-        Assert.True(Game.GetPlayer(1).GetComponent<Renderer>().enabled);
-        Assert.True(Game.GetPlayer(1).GetComponent<PlayerController>().enabled);
-        Assert.False(Shown(2, 2));
     }
 
-    [Fact]
-    public void TheTutorialStepsFollowWhatThePlayerDoesAndALostBlockComesBack()
+    static GameObject Free(string name)
     {
-        Run("send GameController PlayerSelect", "frames 1", "tap 0 START", "frames 100");
-        Assert.Null(GameObject.Find("Spawner"));
-
-        Run("axis 0 Horizontal 1", "frames 10", "axis 0 Horizontal 0", "frames 60");
-        P1.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
-        Assert.Null(GameObject.Find("Left Stick(Clone)"));
-        Assert.NotNull(GameObject.Find("Spawner"));
-        Run("frames 50");
-        Block first = Bring("Block", 0.3f, 0);
-        first.GetComponent<Health>().Die(-1);
-        Run("frames 60");
-        first = Bring("Block", 0.3f, 0);
-        Assert.Equal(P1.transform, first.transform.parent);
-        Assert.Contains("Attached!", Log);
-
-        Run("tap 0 RELEASE", "frames 110");
-        Assert.Contains("Detached!", Log);
-        first.transform.position += new Vector3(0, -3, 0);
-        Block gun = Bring("Gun", 0.3f, 0);
-        Assert.Equal(P1.transform, gun.transform.parent);
-        Assert.DoesNotContain(Game.BlocksInPlay, b => b.name == "Gun" && b.GetComponent<Block>().CorePlayer < 0);
-
-        Run("tap 0 FIRE", "frames 110");
-        Bring("Block", -0.3f, 0);
-        Bring("Gun", 0, 0.3f);
-        Assert.Equal(4, P1.Size);
-        Assert.DoesNotContain(Game.BlocksInPlay, b => b.name == "Power");
-
-        Run("frames 180");
-        Bring("Power", 0, -0.3f);
-        Assert.False(Shown(1, 2));
-        Run("frames 60");
-
-        Assert.Contains("Power HasChildren!", Log);
-        Assert.True(Shown(1, 2));
-        Assert.Equal(5, P1.Size);
+        return Game.BlocksInPlay.FirstOrDefault(b => b && b.activeInHierarchy && b.name == name && b.GetComponent<Block>().CorePlayer < 0);
     }
 
-    [Fact]
-    public void StartSkipsTheTutorialThenReadiesAndAllReadyPlayersStartTheBattleUnlessSomeoneJoins()
+    /// <summary>
+    /// Puts the free block of that name against player 1's core at side, as if flown there.
+    /// </summary>
+    static GameObject Bring(string name, float x, float y)
     {
-        Run("send GameController PlayerSelect", "frames 1");
-        Join(0, 1);
-        Join(0);
-        Assert.False(Shown(1, 2) || Shown(1, 3));
-        Run("frames 60");
-        Assert.True(Shown(1, 2));
-        Join(0);
-        Assert.True(Shown(1, 3));
-        Assert.False(Game.PlayerSelectScreen.GetComponent<PlayerSelect>().Countdown.activeSelf);
-
-        Join(1);
-        Run("frames 60");
-        Join(1);
-        Assert.True(Game.PlayerSelectScreen.GetComponent<PlayerSelect>().Countdown.activeSelf);
-        Join(2);
-        Run("frames 200");
-        Assert.Equal(GameState.PlayerSelect, Game.GameState);
-        Assert.False(Game.PlayerSelectScreen.GetComponent<PlayerSelect>().Countdown.activeSelf);
-
-        Run("tap 2 BACK", "frames 30", "tap 1 START", "frames 198");
-        Assert.Equal(GameState.PlayerSelect, Game.GameState);
+        Core core = Game.GetPlayer(0);
+        core.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
+        GameObject block = Free(name);
+        block.transform.position = core.transform.position + new Vector3(x, y, 0);
         Run("frames 2");
+        return block;
+    }
 
+    /// <summary>
+    /// Step 0: moving faster than 1; the first block comes 2 s later. The core then waits below
+    /// the ground where the tutorial drops its blocks, so that none lands on the ship.
+    /// </summary>
+    static void Move()
+    {
+        Run("axis 0 Horizontal 1", "frames 3", "axis 0 Horizontal 0");
+        Game.GetPlayer(0).transform.position = new Vector3(-5, -2, 0);
+        Run("frames 105");
+    }
+
+    [Fact]
+    public void TheLobbyJoinsPlayersReadiesThemAndStartsTheBattleAfterItsCountdown()
+    {
+        Run("send GameController PlayerSelect", "frames 2");
+        string look = Script.Look();
+        Assert.Contains("also seen Grey Block x20", look);
+        Assert.Equal(4, look.Split('\n').Count(l => l.Contains("/Button 1: ")));
+        Assert.Contains("Action \"START\" is bound to \"Start", Log);
+
+        Run("tap 0 START");
+        look = Script.Look();
+        Assert.Contains("ship P1 at (-5.00, 2.50, 0.00): Core;", look);
+        Assert.Contains(", hidden", look);
+        Assert.Contains("Left Stick(Clone) x1", look);
+        Assert.False(Shown(0, 1));
+        Run("frames 100", "tap 1 START", "tap 0 START", "frames 10");
+        Assert.DoesNotContain(", hidden", Script.Look().Split('\n').First(l => l.StartsWith("ship P1")));
+        Assert.True(Shown(0, 2));
+        Run("tap 0 START", "tap 1 START", "frames 10", "tap 1 START");
+        Assert.True(Shown(0, 3) && Shown(1, 3));
+        Assert.True(Lobby.Countdown.activeSelf);
+
+        Run("frames 194");
+        Assert.Equal(GameState.PlayerSelect, Game.GameState);
+        Run("frames 20");
         Assert.Equal(GameState.Battle, Game.GameState);
         Assert.False(Game.PlayerSelectScreen.activeSelf);
-        Run("frames 5");
-        Assert.Equal(0, Seen("Grey Block"));
+        Assert.DoesNotContain("Grey Block", Script.Look());
     }
 
     [Fact]
-    public void BackUnreadiesThenRemovesThePlayerAndWithNobodyLeftReturnsToTheMenu()
+    public void TheTutorialAdvancesAsThePlayerMovesAttachesReleasesFiresAndBuilds()
     {
-        Run("send GameController PlayerSelect", "frames 1", "tap 0 START", "tap 0 START", "frames 60", "tap 0 START");
-        Core core = P1;
-        Assert.True(Shown(1, 3));
+        Join(0);
+        Move();
+        Bring("Block", 0.3f, 0);
+        Assert.True(Logged("Attached!"));
+        Run("tap 0 RELEASE", "frames 105");
+        Assert.True(Logged("Detached!"));
+        GameObject gun = Bring("Gun", 0, 0.3f);
+        Assert.NotNull(gun.transform.parent);
+        Run("tap 0 FIRE", "frames 105");
+        Assert.True(Logged("FIRE"));
+        Bring("Block", -0.3f, 0);
+        Bring("Gun", 0, -0.3f);
+        Assert.True(Logged("Kids4"));
+        Assert.Null(Free("Power"));
+        Run("frames 180");
+        Assert.NotNull(Bring("Power", 0, 0.6f).transform.parent);
+        Assert.False(Shown(0, 2));
+        Run("frames 52");
+        Assert.True(Shown(0, 2));
+        Assert.DoesNotContain("ERROR", Log);
+    }
 
-        Run("tap 0 BACK");
-        Assert.True(Shown(1, 2) && !Shown(1, 3));
-        Assert.True(core.gameObject.activeSelf);
+    [Fact]
+    public void BlocksTakenTogetherPastFourStillBringThePowerCell()
+    {
+        Join(0);
+        Move();
+        Bring("Block", 0.3f, 0).transform.position += new Vector3(0, -3, 0);
+        Run("tap 0 RELEASE", "frames 105");
+        Bring("Gun", 0, 0.3f);
+        Run("tap 0 FIRE", "frames 105");
+        Vector3 core = Game.GetPlayer(0).transform.position;
+        GameObject[] free = Game.BlocksInPlay.Where(b => b.GetComponent<Block>().CorePlayer < 0).ToArray();
+        free[0].transform.position = core + new Vector3(0.3f, 0, 0);
+        free[1].transform.position = core + new Vector3(-0.3f, 0, 0);
+        free[2].transform.position = core + new Vector3(0, -0.3f, 0);
+        Run("frames 2");
+        Assert.Equal(5, Game.GetPlayer(0).Size);
 
+        Run("frames 180");
+        Assert.NotNull(Free("Power"));
+    }
+
+    [Fact]
+    public void BackUnreadiesAReadyPlayerThenRemovesItAndWithNobodyJoinedGoesBackToTheMenu()
+    {
+        Join(0, 1);
+        Run("tap 0 START", "tap 1 START", "frames 60", "tap 0 START", "tap 1 START");
+        Assert.True(Lobby.Countdown.activeSelf);
         Run("tap 0 BACK");
+        Assert.True(Shown(0, 2));
+        Assert.False(Lobby.Countdown.activeSelf);
+
+        Core core = Game.GetPlayer(0);
+        Run("tap 0 BACK", "frames 5");
         Assert.False(core.gameObject.activeSelf);
-        Assert.True(Shown(1, 1) && !Shown(1, 2));
-        Assert.False(Game.ActivePlayers[0]);
-        Assert.DoesNotContain(Game.BlocksInPlay, b => b.activeSelf && b.GetComponent<Block>().CorePlayer < 0);
-
-        Run("tap 0 BACK");
+        Assert.True(Shown(0, 1) && !Shown(0, 2));
+        Assert.Equal(5, Game.BlocksInPlay.Count(b => b && b.activeSelf));
+        Run("tap 2 BACK", "frames 30", "tap 1 BACK", "tap 1 BACK");
         Assert.Equal(GameState.PlayerSelect, Game.GameState);
-        Run("frames 25", "tap 0 BACK");
-
+        Run("frames 30", "tap 1 BACK");
         Assert.Equal(GameState.StartMenu, Game.GameState);
-        Assert.True(Game.MainMenu.activeSelf);
         Assert.False(Game.PlayerSelectScreen.activeSelf);
+    }
+
+    [Fact]
+    public void TheCountdownNeedsTwoPlayersAllReadyAndANewJoinCancelsIt()
+    {
+        Join(0);
+        Run("tap 0 START", "frames 10", "tap 0 START");
+        Assert.True(Shown(0, 3));
+        Assert.False(Lobby.Countdown.activeSelf);
+        Run("tap 1 START", "frames 10", "tap 0 START");
+        Assert.False(Lobby.Countdown.activeSelf);
+        Run("tap 1 START", "frames 10", "tap 1 START");
+        Assert.True(Lobby.Countdown.activeSelf);
+        Run("frames 100", "tap 2 START", "frames 150");
+        Assert.False(Lobby.Countdown.activeSelf);
+        Assert.Equal(GameState.PlayerSelect, Game.GameState);
+    }
+
+    [Fact]
+    public void TheStepsWaitForTheirConditionsAndALostBlockComesBack()
+    {
+        Join(0);
+        Run("axis 0 Horizontal 0.03", "frames 200", "axis 0 Horizontal 0");
+        Assert.DoesNotContain("Spawner", Script.Look());
+        Move();
+        GameObject first = Free("Block");
+        first.GetComponent<Health>().Die(-1);
+        Run("frames 2");
+        Assert.Contains("Spawner x1", Script.Look());
+        Run("frames 50");
+        Assert.NotNull(Free("Block"));
+
+        Bring("Block", 0.3f, 0);
+        Run("tap 0 RELEASE", "frames 105", "tap 0 FIRE", "frames 105");
+        Assert.False(Logged("FIRE"));
+        Bring("Gun", 0, 0.3f);
+        Run("tap 0 FIRE", "frames 60");
+        Assert.True(Logged("FIRE"));
+    }
+
+    [Fact]
+    public void ACoreThatDiesInTheLobbyComesBackAtItsSpawnPoint()
+    {
+        Join(0);
+        Run("axis 0 Horizontal 1", "frames 20", "axis 0 Horizontal 0", "frames 60");
+        Game.GetPlayer(0).GetComponent<Health>().Die(1);
+        Run("frames 2");
+        Core core = Game.GetPlayer(0);
+        Assert.True(core.gameObject.activeSelf);
+        Assert.Equal(Game.PlayerSpawns[0].transform.position, core.transform.position);
+        Assert.Contains(", hidden", Script.Look());
+    }
+
+    [Fact]
+    public void SkippingBringsTheRemainingBlocksAroundTheSpawnPoint()
+    {
+        Join(0);
+        Run("tap 0 START", "frames 60");
+        Assert.Contains("free blocks Block x2 Gun x2 Power x1", Script.Look());
+        Vector3 spawn = Game.PlayerSpawns[0].transform.position;
+        foreach (GameObject b in Game.BlocksInPlay)
+        {
+            float x = Mathf.Abs(b.transform.position.x - spawn.x), y = Mathf.Abs(b.transform.position.y - spawn.y);
+            Assert.True(x >= 0.5f && x <= 2 && y >= 0.5f && y <= 1.5f, b.name + " at " + b.transform.position);
+        }
     }
 }

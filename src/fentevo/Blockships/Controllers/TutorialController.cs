@@ -211,7 +211,7 @@ namespace fentevo.Blockships.Controllers
                                 children = i;
                                 Debug.Log(i);
 
-                                if (children == 4)
+                                if (children >= 4)
                                 {
                                     Debug.Log("Nxt");
                                     Singleton<GameController>.Instance.StartCoroutine(DelayedNextStep(2.5f));
