@@ -131,12 +131,12 @@ namespace UnityEngine
         /// </summary>
         internal static void Step()
         {
-            foreach (Rigidbody2D body in Host.SceneObjects().Where(g => g.activeInHierarchy && g.transform.parent == null)
-                .Select(g => g.GetComponent<Rigidbody2D>()).Where(b => b).ToList())
+            var active = Host.SceneObjects().Where(g => g.activeInHierarchy).ToList();
+            foreach (Rigidbody2D body in active.Where(g => g.transform.parent == null).Select(g => g.GetComponent<Rigidbody2D>()).Where(b => b))
             {
                 body.Step(Time.fixedDeltaTime);
             }
-            var colliders = Host.SceneObjects().Where(g => g.activeInHierarchy)
+            var colliders = active
                 .SelectMany(g => g.GetComponents<Collider2D>()).Where(c => c.enabled)
                 .Select(c => (collider: c, bounds: c.bounds, root: c.transform.root, body: c.attachedRigidbody)).ToList();
             var now = new HashSet<(Collider2D, Collider2D)>();
