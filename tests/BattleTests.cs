@@ -51,12 +51,13 @@ public class BattleTests : Play
         Assert.All(Game.BlocksInPlay, b => Assert.True(Mathf.Abs(b.transform.position.x) <= 8 && Mathf.Abs(b.transform.position.y) <= 4.5f));
         LevelCrusher.Instance.enabled = false;
         Run("frames 60");
-        int count = Game.BlocksInPlay.Count;
-        Game.BlockSpawnMax = count + 1;
+        // A block that lands on a ship attaches and no longer counts as free.
+        int free = Game.BlocksInPlay.Count - Game.ConnectedBlocks;
+        Game.BlockSpawnMax = free + 1;
 
         Run("frames 450");
 
-        Assert.Equal(count + 1, Game.BlocksInPlay.Count);
+        Assert.Equal(free + 1, Game.BlocksInPlay.Count - Game.ConnectedBlocks);
     }
 
     [Fact]
