@@ -27,9 +27,11 @@ namespace fentevo.Blockships.Behaviors
                 Vector3 x = new Vector3(local.x > 0 ? 1 : -1, 0, 0), y = new Vector3(0, local.y > 0 ? 1 : -1, 0);
                 // The side facing the block, else the other one it touches; one that a block of the
                 // ship already holds is not taken.
+                Block[] held = ship.GetComponentsInChildren<Block>();
                 foreach (Vector3 side in Mathf.Abs(local.x) > Mathf.Abs(local.y) ? new[] { x, y } : new[] { y, x })
                 {
-                    if (!ship.GetComponentsInChildren<Block>().Any(b => (b.transform.position - transform.TransformPoint(side * BlockWidth)).magnitude < BlockWidth / 2))
+                    Vector3 place = transform.TransformPoint(side * BlockWidth);
+                    if (!held.Any(b => (b.transform.position - place).magnitude < BlockWidth / 2))
                     {
                         Attach(block, side * BlockWidth);
                         return;

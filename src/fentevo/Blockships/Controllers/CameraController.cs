@@ -32,7 +32,8 @@ namespace fentevo.Blockships.Controllers
         {
             float step = Mathf.Clamp01(Speed * Time.deltaTime);
             transform.position += (Target - transform.position) * step;
-            GetComponent<Camera>().orthographicSize = Mathf.Lerp(GetComponent<Camera>().orthographicSize, TargetOrthagraphicSize, step);
+            Camera camera = GetComponent<Camera>();
+            camera.orthographicSize = Mathf.Lerp(camera.orthographicSize, TargetOrthagraphicSize, step);
         }
 
         /// <summary>
