@@ -36,26 +36,38 @@ public static class Script
         {
             return;
         }
+        try
+        {
+            Execute(words, line);
+        }
+        catch (BadLine bad)
+        {
+            Console.WriteLine("bad line: " + line.Trim() + " (" + bad.Message + ")");
+        }
+    }
+
+    static void Execute(string[] words, string line)
+    {
         switch (words[0])
         {
             case "frames":
-                Host.Frames(int.Parse(words[1]));
+                Host.Frames(Count(Word(words, 1)));
                 break;
             case "press":
             case "release":
-                Pad(words[1]).SetButton(Action(words[2]), words[0] == "press");
+                Pad(Word(words, 1)).SetButton(Action(Word(words, 2)), words[0] == "press");
                 break;
             case "tap":
-                Pad(words[1]).SetButton(Action(words[2]), true);
+                Pad(Word(words, 1)).SetButton(Action(Word(words, 2)), true);
                 Host.Frame();
                 Pad(words[1]).SetButton(Action(words[2]), false);
                 Host.Frame();
                 break;
             case "axis":
-                Pad(words[1]).SetAxis(Action(words[2]), Number(words[3]));
+                Pad(Word(words, 1)).SetAxis(Action(Word(words, 2)), Number(Word(words, 3)));
                 break;
             case "send":
-                Send(words[1], words[2], words.Length > 3 ? words[3] : null);
+                Send(Word(words, 1), Word(words, 2), words.Length > 3 ? words[3] : null);
                 break;
             case "look":
                 Console.Write(Look());
@@ -66,19 +78,61 @@ public static class Script
         }
     }
 
+    /// <summary>
+    /// A line the script can't read; it is reported and the script goes on.
+    /// </summary>
+    class BadLine : Exception
+    {
+        public BadLine(string message) : base(message)
+        {
+        }
+    }
+
+    static string Word(string[] words, int index)
+    {
+        if (index >= words.Length)
+        {
+            throw new BadLine("too few words");
+        }
+        return words[index];
+    }
+
+    static int Count(string text)
+    {
+        if (!int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int count))
+        {
+            throw new BadLine("not a whole number: " + text);
+        }
+        return count;
+    }
+
     static Player Pad(string player)
     {
-        return ReInput.players.GetPlayer(int.Parse(player));
+        Player pad = ReInput.players.GetPlayer(Count(player));
+        if (pad == null)
+        {
+            throw new BadLine("no player " + player);
+        }
+        return pad;
     }
 
     static int Action(string action)
     {
-        return int.TryParse(action, out int id) ? id : ReInput.mapping.GetAction(action).id;
+        InputAction found = int.TryParse(action, out int id) ? ReInput.mapping.GetAction(id) : ReInput.mapping.GetAction(action);
+        if (found == null)
+        {
+            throw new BadLine("no action " + action);
+        }
+        return found.id;
     }
 
     static float Number(string text)
     {
-        return float.Parse(text, CultureInfo.InvariantCulture);
+        if (!float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float number))
+        {
+            throw new BadLine("not a number: " + text);
+        }
+        return number;
     }
 
     /// <summary>

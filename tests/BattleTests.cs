@@ -173,6 +173,21 @@ public class BattleTests : Play
     }
 
     [Fact]
+    public void TwoEnginesTakeTheDragBelowZeroYetALetGoShipGainsNoSpeed()
+    {
+        Battle();
+        Core core = P(0);
+        Put("Engine", 0, 0.3f, 0);
+        Put("Engine", 0, -0.3f, 0);
+        Run("frames 3", "axis 0 Vertical 1", "frames 100", "axis 0 Vertical 0", "frames 2");
+        float speed = core.speed;
+        Run("frames 250");
+
+        Assert.True(core.GetComponent<Rigidbody2D>().drag < 0);
+        Assert.InRange(core.speed, speed - 0.01f, speed + 0.01f);
+    }
+
+    [Fact]
     public void APowerCellAddsSupplyAndItsBarShowsTheUsedShare()
     {
         Battle();

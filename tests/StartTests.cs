@@ -16,4 +16,14 @@ public class StartTests : Play
         Assert.Contains("state Battle", Script.Look());
         Assert.DoesNotContain("ERROR", Log);
     }
+
+    [Fact]
+    public void ALineTheScriptCannotReadIsReportedInOneLineAndTheScriptGoesOn()
+    {
+        Run("frames x", "tap 9 START", "tap 0 JUMP", "axis 0 Horizontal", "send Options SFXUpdateVolume abc", "frames 3");
+
+        string[] lines = Log.Split('\n', System.StringSplitOptions.RemoveEmptyEntries);
+        Assert.Equal(5, lines.Count(l => l.StartsWith("bad line: ") || l.StartsWith("ERROR: Failed to call function SFXUpdateVolume")));
+        Assert.Equal(4, Time.frameCount);
+    }
 }

@@ -2,6 +2,7 @@
 // Not Unity's code; written from the game's calls.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 
@@ -183,7 +184,19 @@ namespace UnityEngine
                     {
                         received = true;
                         ParameterInfo[] ps = m.GetParameters();
-                        object[] args = ps.Length == 0 ? null : new[] { value == null || ps[0].ParameterType.IsInstanceOfType(value) ? value : Convert.ChangeType(value, ps[0].ParameterType) };
+                        object[] args = ps.Length == 0 ? null : new[] { value };
+                        if (ps.Length > 0 && value != null && !ps[0].ParameterType.IsInstanceOfType(value))
+                        {
+                            try
+                            {
+                                args[0] = Convert.ChangeType(value, ps[0].ParameterType, CultureInfo.InvariantCulture);
+                            }
+                            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
+                            {
+                                Debug.LogError("Failed to call function " + methodName + " of class " + c.GetType().Name + ": " + value + " is no " + ps[0].ParameterType.Name);
+                                continue;
+                            }
+                        }
                         Host.Invoke(c, m, args);
                     }
                 }

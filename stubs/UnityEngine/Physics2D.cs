@@ -68,7 +68,7 @@ namespace UnityEngine
             {
                 return;
             }
-            velocity_ = (velocity_ + force / mass * dt) * (1 / (1 + dt * drag));
+            velocity_ = (velocity_ + force / mass * dt) * (1 / (1 + dt * Mathf.Max(0, drag)));
             force = Vector2.zero;
             transform.position += (Vector3)(velocity_ * dt);
             sleeping = velocity_.magnitude < 1e-4f;
