@@ -74,6 +74,7 @@ public class CrushWarning : MonoBehaviour {
             // Outside warnings the outline matches the arena and stays invisible.
             level.sizeDelta = LevelCrusher.Instance.Level.sizeDelta;
             currentSize = level.sizeDelta;
+            timeC = 0;
             UpdateColour(0);
             
         }

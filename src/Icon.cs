@@ -61,13 +61,13 @@ public class Icon : MonoBehaviour {
         while (time < duration)
         {
             lastDist = Vector3.Distance(nextPos, transform.localPosition);
-            time += Time.deltaTime;
             direction = (nextPos - lastPos).normalized;
             // Keeps stepping until the icon is farther from nextPos than it was when the segment
             // began.
             while (Vector3.Distance(nextPos, transform.localPosition) <= lastDist)
             {
                 MoveToward();
+                time += Time.deltaTime;
 
                 yield return new WaitForEndOfFrame();
             }
@@ -120,13 +120,12 @@ public class Icon : MonoBehaviour {
 
     /// <summary>
     /// Less cool interpolation between position, but still looks fine.
-    /// Note. Doesnt work
     /// </summary>
     void MoveToward() {
 
         lerpTime += Time.deltaTime;
 
-        Vector3.RotateTowards(direction, nextPos - transform.localPosition, Time.deltaTime*TurnSpeed, 0);
+        direction = Vector3.RotateTowards(direction, nextPos - transform.localPosition, Time.deltaTime*TurnSpeed, 0);
 
         var step = Time.deltaTime * MoveSpeed;
         transform.localPosition = (transform.localPosition+direction * step);

@@ -152,11 +152,12 @@ public class LevelCrusher : MonoBehaviour {
 
     void ShrinkX(float fraction)
     {
-        // Reaching the target ends this crush. The state returns to Waiting for the next entry and
-        // the clock is cleared.
+        // Reaching the target sets that size and ends this crush. The state returns to Waiting for
+        // the next entry and the clock is cleared.
         if(fraction <= Crushes[currentWait])
         {
-            fraction = CrushMin;
+            fraction = Crushes[currentWait];
+            level.sizeDelta = new Vector2(originalSize.x * fraction, originalSize.y * fraction);
             crushState = CrushState.Waiting;
             currentWait++;
             SetAnimState(1);
@@ -172,6 +173,7 @@ public class LevelCrusher : MonoBehaviour {
     public void Uncrush()
     {
         crushState = CrushState.Open;
+        timeC = 0;
     }
 
     void UncrushMe(float fraction)

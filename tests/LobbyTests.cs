@@ -179,6 +179,20 @@ public class LobbyTests : Play
     }
 
     [Fact]
+    public void AfterABattleTheLobbyForgetsWhoWasReady()
+    {
+        StartBattle();
+        Run("tap 0 BACK");
+        Join(0, 1);
+        Run("tap 0 START", "frames 50", "tap 0 START", "frames 5");
+        Assert.True(Shown(0, 3));
+        Assert.False(Lobby.Countdown.activeSelf);
+        Core core = Game.GetPlayer(1);
+        Run("tap 1 BACK", "frames 5");
+        Assert.False(core.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void TheStepsWaitForTheirConditionsAndALostBlockComesBack()
     {
         Join(0);

@@ -80,6 +80,7 @@ public class MenuTests : Play
 
         Run("tap 2 START");
 
+        Assert.Single(Log.Split('\n'), l => l == "End Trailer");
         Assert.Equal(GameState.StartMenu, Game.GameState);
         Assert.False(Attract.enabled);
         Assert.True(Game.MainMenu.activeSelf);

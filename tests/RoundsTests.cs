@@ -185,6 +185,18 @@ public class RoundsTests : Play
     }
 
     [Fact]
+    public void ARoundThatEndsMidPulseLeavesTheNextWarningItsSiren()
+    {
+        StartBattle();
+        Run("frames 385");
+        Assert.Equal(LevelCrusher.CrushState.Warning, LevelCrusher.Instance.CrushingState);
+        Kill(0, 1);
+        Run("frames 755");
+        Assert.Equal(LevelCrusher.CrushState.Warning, LevelCrusher.Instance.CrushingState);
+        Assert.True(GameObject.Find("Crush Warning").GetComponent<AudioSource>().isPlaying);
+    }
+
+    [Fact]
     public void TheCrusherWarnsThenCrushesStepByStepAndItsWallsKillOnlyWhatTheyNewlyTouchWhileCrushing()
     {
         StartBattle();

@@ -307,7 +307,7 @@ namespace UnityEngine
         public static CursorLockMode lockState { get; set; }
     }
 
-    [AttributeUsage(AttributeTargets.All)]
+    [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute
     {
     }

@@ -63,6 +63,7 @@ namespace fentevo.Blockships.Controllers
                         Debug.Log("Start Button");
                         Singleton<GameController>.Instance.GetComponent<JoystickVibrationHelper>().RandomVibration(player, JoystickVibrationHelper.Short);
                         EndTrailer();
+                        return;
                     }
                 }
 

@@ -110,6 +110,7 @@ namespace fentevo.Blockships.Controllers
                 Players[i].transform.Find("Button 3").gameObject.SetActive(false);
                 once[i] = false;
                 inputWait[i] = false;
+                PlayersReady[i] = false;
             }
             CreateWalls();
         }

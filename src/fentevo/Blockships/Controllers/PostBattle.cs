@@ -85,6 +85,7 @@ namespace fentevo.Blockships.Controllers
                 // Any of the first four players can restart with button 5 or the SELECT action.
                 if (Rewired.ReInput.players.GetPlayer(i).GetButtonDown(5) || Rewired.ReInput.players.GetPlayer(i).GetButtonDown("SELECT")) {
                     RestartGame();
+                    break;
                 }
             }
 	    }

@@ -32,6 +32,7 @@ namespace fentevo.Blockships.Controllers
         private GameObject tutorialObject;
         public Action<int, string, bool> Ready;
         private bool reset = false;
+        private int resets = 0;
 
 
         public void Start()
@@ -380,7 +381,7 @@ namespace fentevo.Blockships.Controllers
         {
             if(!reset)
             {
-                
+                int run = resets;
                 delayedNextStep = true;
                 if (delay > 0)
                 {
@@ -392,6 +393,9 @@ namespace fentevo.Blockships.Controllers
                     // within the frame that triggered it.
                     yield return new WaitForEndOfFrame();
                 }
+                // A Reset during the wait drops this step, even when the tutorial has started
+                // again.
+                if (run != resets) { yield break; }
                 Destroy(tutorialObject);
                 // The step only changes here. NextStep then spawns whatever the new step needs.
                 tutorialStep++;
@@ -409,6 +413,8 @@ namespace fentevo.Blockships.Controllers
         {
             children = 0;
             reset = true;
+            resets++;
+            delayedNextStep = false;
             sticked = false;
             blocksHit = 0;
            

@@ -60,7 +60,7 @@ namespace fentevo.Blockships.Entities
                     if (GameController.Instance.DebugLogging)
                     {
                         Debug.Log(string.Format("Gun {0}, collider {1}, ff {2}, bullet player {3}, block player {4}",
-                            Gun.gameObject, col.gameObject, FriendlyFire, Player, col.GetComponent<Block>().CorePlayer));
+                            Gun == null ? null : Gun.gameObject, col.gameObject, FriendlyFire, Player, col.GetComponent<Block>().CorePlayer));
                     }
                     var health = col.gameObject.GetComponent<Health>();
                     if (health != null)

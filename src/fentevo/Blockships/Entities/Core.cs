@@ -34,7 +34,7 @@ namespace fentevo.Blockships.Entities
         public int PlayerId;
         public Bounds ShipBounds;
 
-        [SerializeField]
+        [field: SerializeField]
         public float ThrustVelocity { get; private set; }
 
         public float Thrust = 30.0f;
@@ -312,11 +312,11 @@ namespace fentevo.Blockships.Entities
             if (powerCells.Count > 0)
             {
                 // The core's own Power is left out on both sides, and the surplus is divided by
-                // the first cell's power. Example: Power 4, two cells of 10 and demand 17 give (20
-                // - 13) / 10 = 0.7, so each cell shows 0.3 used.
+                // the cells' power. Example: Power 4, two cells of 10 and demand 17 give (20 - 13)
+                // / 20 = 0.35, so each cell shows 0.65 used.
                 float totalUtilized = Mathf.Clamp((TotalPower - Power), 0, Mathf.Infinity);
                 float demand = Mathf.Clamp((PowerDemand - Power), 0, Mathf.Infinity);
-                float powerDiff = Mathf.Clamp(((totalUtilized - demand) / powerCells[0].power), 0.0f, 1.0f);
+                float powerDiff = Mathf.Clamp(((totalUtilized - demand) / totalUtilized), 0.0f, 1.0f);
 
                 foreach (Power _P in powerCells)
                 {
