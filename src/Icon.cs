@@ -102,9 +102,9 @@ public class Icon : MonoBehaviour {
         // gives t = 0.5. lerpTime is clamped to freq rather than divided by it, so t covers 0..1
         // only when freq is 1.
         float t = Mathf.Pow(lerpTime, 3) * (lerpTime * (6f * lerpTime - 15f) + 10f);
-        float zX = Mathf.Lerp(transform.localPosition.x, nextPos.x, t);
-        float zY = Mathf.Lerp(transform.localPosition.y, nextPos.y, t);
-        transform.localPosition = new Vector3(zX, zY, 0);
+        float x = Mathf.Lerp(transform.localPosition.x, nextPos.x, t);
+        float y = Mathf.Lerp(transform.localPosition.y, nextPos.y, t);
+        transform.localPosition = new Vector3(x, y, 0);
 
         // Returns true once per finished move and clears the clock for the next.
         if (lerpTime >= freq)

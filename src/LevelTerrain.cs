@@ -74,13 +74,13 @@ public class LevelTerrain : MonoBehaviour {
         }
 
         foreach (float prob in TerrainProb) {
-            if (!ValidProbabitilty(prob))
+            if (!ValidProbability(prob))
             {
                 return false;
             } else
             {
                 totalProb += prob;
-                if (!ValidProbabitilty(totalProb))
+                if (!ValidProbability(totalProb))
                 {
                     return false;
                 }
@@ -91,7 +91,7 @@ public class LevelTerrain : MonoBehaviour {
         return true;
     }
 
-    bool ValidProbabitilty(float prob)
+    bool ValidProbability(float prob)
     {
         if(prob < 0 || prob > 1)
         {

@@ -39,7 +39,7 @@ namespace fentevo.Blockships.Controllers
                     // Cleared before starting, so the next return to the menu waits a full Timeout
                     // again.
                     idle = 0;
-                    StartDinner();
+                    StartTrailer();
                 }
 
                 foreach (Player player in ReInput.players.GetPlayers())
@@ -88,7 +88,7 @@ namespace fentevo.Blockships.Controllers
             Singleton<GameController>.Instance.StartMenu();
         }
 
-        public void StartDinner()
+        public void StartTrailer()
         {
             Debug.Log("Start Trailer");
             if(Singleton<GameController>.Instance.GameState == GameState.StartMenu)

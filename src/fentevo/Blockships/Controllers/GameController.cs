@@ -118,7 +118,7 @@ namespace fentevo.Blockships.Controllers
             return null;
         }
 
-        void ResetetPlayerData()
+        void ResetPlayerData()
         {
             ConnectedBlocks = 0;
             PlayerData = new Assets.Scripts.Data.PlayerData[4];
@@ -183,7 +183,7 @@ namespace fentevo.Blockships.Controllers
         {
             // The tick count is truncated to int for the seed.
             Random.seed = (int)DateTime.Now.Ticks;
-            ResetetPlayerData();
+            ResetPlayerData();
             _blocksDestroyed = new List<BlockDestroyed>();
             // AliveCores starts at the joined player count, and BlockDestroyed counts it down per
             // core.
@@ -197,7 +197,7 @@ namespace fentevo.Blockships.Controllers
             }
             GameState = GameState.Battle;
             GenerateLevel();
-            ResetetPlayerData();
+            ResetPlayerData();
             GetComponent<AudioSource>().Play();
 
         }
@@ -278,7 +278,7 @@ namespace fentevo.Blockships.Controllers
         }
 
 
-        void CountdownInstatiatePlayers()
+        void CountdownInstantiatePlayers()
         {
             StartCoroutine(_delayInstantiatePlayers());
         }
@@ -562,7 +562,7 @@ namespace fentevo.Blockships.Controllers
         /// Blocks owned by the winner survive until SlowWin clears the field. With winner -1,
         /// blocks whose CorePlayer is -1 are also kept.
         /// </summary>
-        void ResetRound(int winner1)
+        void ResetRound(int winner)
         {
             GameState = GameState.BattleReset;
             oneWin = false;
@@ -570,12 +570,12 @@ namespace fentevo.Blockships.Controllers
             // Iterates a snapshot, since BlocksInPlay may change while blocks die.
             foreach (var block in BlocksInPlay.ToList())
             {
-                if (block && block.GetComponent<Block>().CorePlayer != winner1)
+                if (block && block.GetComponent<Block>().CorePlayer != winner)
                 {
                     block.GetComponent<Health>().Die(-1);
                 }
             }
-            StartCoroutine(SlowWin(winner1));
+            StartCoroutine(SlowWin(winner));
         }
 
         public void DestroyBlocks()
@@ -669,7 +669,7 @@ namespace fentevo.Blockships.Controllers
                     yield return new WaitForSeconds(0.5f);
                 }
             }
-            CountdownInstatiatePlayers();
+            CountdownInstantiatePlayers();
             GenerateLevel();
         }
 

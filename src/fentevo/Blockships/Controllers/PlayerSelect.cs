@@ -206,7 +206,7 @@ namespace fentevo.Blockships.Controllers
                                 // countDown == null keeps a second countdown from starting while
                                 // one runs.
                                 if (start && count > 1 && countDown == null) {
-                                    countDown = StartGGame();
+                                    countDown = StartGameCountdown();
                                     StartCoroutine(countDown);
                                 }
                             }
@@ -250,7 +250,7 @@ namespace fentevo.Blockships.Controllers
         /// Waits 4 s, then hides the lobby root. That disables this component, so OnDisable
         /// destroys the walls and resets tutorials before StartGame runs.
         /// </summary>
-        IEnumerator StartGGame()
+        IEnumerator StartGameCountdown()
         {
             stop = false;
             Countdown.SetActive(true);

@@ -171,11 +171,11 @@ namespace fentevo.Blockships.Entities
             speed = GetComponent<Rigidbody2D>().velocity.magnitude;
             // Includes inactive children, and needs at least one Collider2D or the indexing below
             // throws.
-            var renderers = GetComponentsInChildren<Collider2D>(true);
-            ShipBounds = renderers[0].bounds;
-            for (int c = 1; c < renderers.Length; c++)
+            var colliders = GetComponentsInChildren<Collider2D>(true);
+            ShipBounds = colliders[0].bounds;
+            for (int c = 1; c < colliders.Length; c++)
             {
-                ShipBounds.Encapsulate(renderers[c].bounds);
+                ShipBounds.Encapsulate(colliders[c].bounds);
             }
             base.Update();
 
@@ -225,8 +225,8 @@ namespace fentevo.Blockships.Entities
 
         public void EnableShip(bool enable)
         {
-            foreach (Block _B in _blocks)
-                _B.GetComponent<Block>().EnableBlock(enable);
+            foreach (Block block in _blocks)
+                block.GetComponent<Block>().EnableBlock(enable);
         }
 
         public void DespawnShip()
@@ -318,9 +318,9 @@ namespace fentevo.Blockships.Entities
                 float demand = Mathf.Clamp((PowerDemand - Power), 0, Mathf.Infinity);
                 float powerDiff = Mathf.Clamp(((totalUtilized - demand) / totalUtilized), 0.0f, 1.0f);
 
-                foreach (Power _P in powerCells)
+                foreach (Power cell in powerCells)
                 {
-                    _P.PowerUsed(1.0f - powerDiff);
+                    cell.PowerUsed(1.0f - powerDiff);
                 }
             }
         }
@@ -335,9 +335,9 @@ namespace fentevo.Blockships.Entities
 
                 if (_powerState)
                 {
-                    foreach (Block _B in GetComponentsInChildren<Block>())
+                    foreach (Block block in GetComponentsInChildren<Block>())
                     {
-                        _B.Glow.GetComponent<Animator>().SetBool("Power", true);
+                        block.Glow.GetComponent<Animator>().SetBool("Power", true);
                     }
 
                     GetComponent<Animator>().SetBool("Power", true);
@@ -345,10 +345,10 @@ namespace fentevo.Blockships.Entities
                 }
                 else
                 {
-                    foreach (Block _B in GetComponentsInChildren<Block>())
+                    foreach (Block block in GetComponentsInChildren<Block>())
                     {
-                        _B.Glow.GetComponent<Animator>().SetBool("Power", false);
-                        _B.LightningEffect();
+                        block.Glow.GetComponent<Animator>().SetBool("Power", false);
+                        block.LightningEffect();
                     }
 
                     GetComponent<Animator>().SetBool("Power", false);
@@ -360,9 +360,9 @@ namespace fentevo.Blockships.Entities
 
         void PowerFailEffect ()
         {
-            foreach (Block _B in GetComponentsInChildren<Block>())
+            foreach (Block block in GetComponentsInChildren<Block>())
             {
-                _B.LightningEffect();
+                block.LightningEffect();
             }
         }
 

@@ -104,14 +104,14 @@ namespace fentevo.Blockships.Entities
                 Debug.Log("Gun Actually Firing");
             }
             Vector3 barrelPos = transform.Find("bulletSpawn").position;
-            GameObject t_PK_Bullet =
+            GameObject bulletObject =
                 ObjectPoolManager.Instance.SpawnObject(
                     GameController.Instance.PooledBullet.name,
                     barrelPos,
                     transform.rotation
                 );
 
-            var bullet = t_PK_Bullet.GetComponent<Bullet>();
+            var bullet = bulletObject.GetComponent<Bullet>();
             if (bullet == null)
             {
                 throw new System.Exception("GetComponent Expected Bullet but none found");
@@ -122,8 +122,8 @@ namespace fentevo.Blockships.Entities
 
             // Inherits MomentumPercent of the core's velocity, then is pushed along the gun's
             // local x axis. With the default of 0 it inherits none.
-            t_PK_Bullet.GetComponent<Rigidbody2D>().velocity = Core.GetComponent<Rigidbody2D>().velocity * MomentumPercent;
-            t_PK_Bullet.GetComponent<Rigidbody2D>().AddRelativeForce(new Vector2(BulletSpeed, 0));
+            bulletObject.GetComponent<Rigidbody2D>().velocity = Core.GetComponent<Rigidbody2D>().velocity * MomentumPercent;
+            bulletObject.GetComponent<Rigidbody2D>().AddRelativeForce(new Vector2(BulletSpeed, 0));
         }
 
         public override void _Attach()
