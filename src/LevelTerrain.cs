@@ -41,7 +41,7 @@ public class LevelTerrain : MonoBehaviour {
                     currentProb += TerrainProb[j];
                     if(probVal < currentProb)
                     {
-                        GameObject newItem = Instantiate(TerrainItems[j], TerrainLocations[i], Quaternion.identity) as GameObject;
+                        GameObject newItem = Instantiate(TerrainItems[j], TerrainLocations[i], Quaternion.identity);
                         newItem.transform.parent = Terrain.transform;
                         break;
                     }

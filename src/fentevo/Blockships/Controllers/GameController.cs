@@ -588,10 +588,7 @@ namespace fentevo.Blockships.Controllers
                 }
             }
             // Always true, so the list is emptied, including entries that Die did not remove.
-            Predicate<GameObject> cd = item => {
-                return true;
-            };
-            BlocksInPlay.RemoveAll(cd);
+            BlocksInPlay.RemoveAll(item => true);
         }
 
         //Restarting

@@ -81,12 +81,11 @@ namespace fentevo.Blockships.Entities
             if (!dead)
             {
                 dead = true;
-                GameObject t1 =
-                    ObjectPoolManager.Instance.SpawnObject(
-                        GameController.Instance.PooledBulletSparks.name,
-                        transform.position,
-                        transform.rotation
-                    );
+                ObjectPoolManager.Instance.SpawnObject(
+                    GameController.Instance.PooledBulletSparks.name,
+                    transform.position,
+                    transform.rotation
+                );
                 GetComponent<SpriteRenderer>().enabled = false;
                 GetComponent<Collider2D>().enabled = false;
                 StartCoroutine(DespawnAfter(GetComponent<ParticleSystem>().startLifetime));

@@ -226,7 +226,7 @@ namespace fentevo.Blockships.Entities
         public void EnableShip(bool enable)
         {
             foreach (Block block in _blocks)
-                block.GetComponent<Block>().EnableBlock(enable);
+                block.EnableBlock(enable);
         }
 
         public void DespawnShip()
@@ -262,9 +262,8 @@ namespace fentevo.Blockships.Entities
         {
             if (_blocks.Count > 0)
             {
-                var _RELEASE = _blocks[0];
                 // Release starts from the Attractor on the newest block's parent.
-                _RELEASE.gameObject.transform.parent.GetComponent<Attractor>().ChainRelease();
+                _blocks[0].transform.parent.GetComponent<Attractor>().ChainRelease();
             }
         }
 

@@ -52,7 +52,7 @@ namespace fentevo.Blockships.Entities
         {
             base._Detatch();
             // Clears the used bar before handing the power back.
-            UsedPower.transform.localScale = new Vector3(UsedPower.transform.transform.localScale.x, 0, UsedPower.transform.transform.localScale.z);
+            UsedPower.transform.localScale = new Vector3(UsedPower.transform.localScale.x, 0, UsedPower.transform.localScale.z);
             Core._RemovePower(this);
             try
             {
@@ -65,7 +65,7 @@ namespace fentevo.Blockships.Entities
         {
             // usedRatio runs from 0 to 1, comes from Core.UpdatePowerCells, and becomes the bar's
             // height.
-            UsedPower.transform.localScale = new Vector3(UsedPower.transform.transform.localScale.x, usedRatio, UsedPower.transform.transform.localScale.z);
+            UsedPower.transform.localScale = new Vector3(UsedPower.transform.localScale.x, usedRatio, UsedPower.transform.localScale.z);
         }
 
         public void FlashPowerIcon(bool on)
