@@ -115,7 +115,7 @@ namespace fentevo.Blockships.Controllers
 	    if(player.GetButtonDown(6) && Singleton<GameController>.Instance.GameState == GameState.Battle){
 		Singleton<GameController>.Instance.StartMenu();
 	    }
-	    if(player.GetButtonDown(5)){
+	    if(player.GetButtonDown(Controls.Start)){
 
             }
         }
@@ -125,8 +125,8 @@ namespace fentevo.Blockships.Controllers
             float vert = 0f;
 
             // get input from input ---- VERY VERY EXPENSIVE -----
-            horiz = player.GetAxis(1);
-            vert = player.GetAxis(2);
+            horiz = player.GetAxis(Controls.Horizontal);
+            vert = player.GetAxis(Controls.Vertical);
 
             // if we have input, move
             if (!horiz.Approximately(0, 0.001f) || !vert.Approximately(0, 0.001f)) // we have input, avoid floating point errors

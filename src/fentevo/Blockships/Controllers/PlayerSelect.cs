@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using fentevo.Blockships.Entities;
+using fentevo.Utils;
 using fentevo.Blockships.Controllers;
 using Rewired;
 
@@ -165,7 +166,7 @@ namespace fentevo.Blockships.Controllers
                     ReadyPlayer(i, false);
                 }
                 // Statuses -1 and 0 from GameController.AddPlayer cause no change here.
-                if (RWPlayers[i].GetButtonDown(5) == true)
+                if (RWPlayers[i].GetButtonDown(Controls.Start) == true)
                 {
                     int status = Singleton<GameController>.Instance.AddPlayer(i);
                     if(Singleton<GameController>.Instance.DebugLogging)

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using fentevo.Blockships.Utils;
+using fentevo.Utils;
 
 //namespace for controllers, dependencies will go here
 namespace fentevo.Blockships.Controllers
@@ -82,8 +83,8 @@ namespace fentevo.Blockships.Controllers
 	    void Update()
 	    {
             for (int i = 0; i < 4; i++) {
-                // Any of the first four players can restart with button 5 or the SELECT action.
-                if (Rewired.ReInput.players.GetPlayer(i).GetButtonDown(5) || Rewired.ReInput.players.GetPlayer(i).GetButtonDown("SELECT")) {
+                // Any of the first four players can restart with START or the SELECT action.
+                if (Rewired.ReInput.players.GetPlayer(i).GetButtonDown(Controls.Start) || Rewired.ReInput.players.GetPlayer(i).GetButtonDown("SELECT")) {
                     RestartGame();
                     break;
                 }

@@ -51,7 +51,7 @@ namespace fentevo.Blockships.Entities
             // to 0.05 seconds.
             ActuallyFire();
             StartCoroutine(DelayedShootSound(Random.Range(0.0f, 0.05f)));
-            GetComponent<Animator>().SetBool("Firing", false);
+            GetComponent<Animator>().SetBool(UtilsConstants.GunFiring, false);
         }
 
         IEnumerator DelayedShootSound(float time)
