@@ -60,8 +60,8 @@ public class CrushWarning : MonoBehaviour {
             }
             else
             {
-                float  b = timeC / WarningPulseTime;
-                UpdateColour(b * WarningAlpha);
+                float pulse = timeC / WarningPulseTime;
+                UpdateColour(pulse * WarningAlpha);
                 // Starts from 1 before the first crush, otherwise from the previous crush. For
                 // example, with Crushes {0.8, 0.6} and CurrentWait 1, the pulse goes from 0.8 to
                 // 0.6.
